@@ -245,13 +245,14 @@ public class Shape : MonoBehaviour
             List<Delaunay.TRIANGLE> dtri = delaunay.Triangulate(ref vertices2D, contours);
             for (int i = 0; i < dtri.Count; i++) {
                 // A Delaunay triangle is kept only if its centroid lies inside some ear-clipped
-                // triangle. This drops triangles that span concave notches or lie outside the
-                // outline.
+                // (clockwise) triangle or on its edge, since a centroid on an edge that two ears
+                // share is inside neither. This drops the triangles that lie outside the outline.
                 Vector2 gravityCenter = dtri[i].p1 + dtri[i].p2 + dtri[i].p3;
                 gravityCenter /= 3;
                 bool inTri = false;
                 for (int j = 0; j < triangles_copy.Count; j++) {
-                    if (pointInTriangle(gravityCenter, triangles_copy[j].p1, triangles_copy[j].p2, triangles_copy[j].p3)) {
+                    TRIANGLE ear = triangles_copy[j];
+                    if (sign(ear.p1, ear.p2, ear.p3) < 0 && sign(gravityCenter, ear.p1, ear.p2) <= 0 && sign(gravityCenter, ear.p2, ear.p3) <= 0 && sign(gravityCenter, ear.p3, ear.p1) <= 0) {
                         inTri = true;
                         break;
                     }
