@@ -8,12 +8,25 @@ using Xunit;
 
 public class StartTests
 {
-    // The scene the example builds, started by one engine step.
-    public static GameController start(string file = "chunk.xml", Vector2? at = null, int theme = 0) {
-        GameController controller = Program.buildScene(new string[] { file }, theme, at ?? new Vector2(40, 40));
-        Input.mouseButtons[0] = false;
+    // The scene the example builds, started by one engine step; the character stands away from
+    // the walls of the shipped chunk file unless told where.
+    public static GameController start(string file = "chunk.xml", Vector2? at = null, int theme = 0, bool held = false) {
+        GameController controller = Program.buildScene(new string[] { file }, theme, at ?? new Vector2(30, 0));
+        Input.mouseButtons[0] = held;
         Engine.step();
         return controller;
+    }
+
+    public static void steps(bool held, int count) {
+        Input.mouseButtons[0] = held;
+        for (int i = 0; i < count; i++) {
+            Engine.step();
+        }
+    }
+
+    // The live distance of a wall's vertex from its rest position.
+    public static float fromRest(Shape shape, int vertex) {
+        return (shape.vertices2D[vertex] - shape.deflatedVertices[vertex]).magnitude;
     }
 
     public static float area(IList<Vector2> outline) {
