@@ -122,7 +122,6 @@ public class Shape : MonoBehaviour
             }
             for (int j = 0; j < chunk.tiles.Count; j++) {
                 Vector3 tilePos = chunk.tiles[j].transform.position;
-                int counter = 1;
                 foreach (Vector2 pt in chunk.tiles[j].points) {
                     // Both points are brought into world space: the tile point is offset by the
                     // tile transform, and the vertex by the shape centre plus the chunk position.
@@ -134,7 +133,6 @@ public class Shape : MonoBehaviour
                         inflatedVertices[i] = deflatedVertices[i];
                         break;
                     }
-                    counter++;
                 }
             }
         }
@@ -160,8 +158,7 @@ public class Shape : MonoBehaviour
     /// </summary>
     Vector2 contourInflate(Vector2 p, Vector2 prev, Vector2 next) {
         Vector2 abn = (next - p);
-        Vector2 abp;
-        abp = p - prev;
+        Vector2 abp = p - prev;
         abn.Normalize();
         abp.Normalize();
         float max = 10;
@@ -231,7 +228,7 @@ public class Shape : MonoBehaviour
         triangulate(vertices2D, ref triangles);
         List<TRIANGLE> triangles_copy = new List<TRIANGLE>();
         for (int i = 0; i < triangles.Count; i++) {
-            triangles_copy.Add((TRIANGLE)triangles[i]);
+            triangles_copy.Add(triangles[i]);
         }
 
         if (useDelaunay) {
@@ -368,11 +365,9 @@ public class Shape : MonoBehaviour
         for (int i = 0; i < vertices.Length; i++) {
             vertices3D[i] = new Vector3(vertices[i].x, vertices[i].y, 0);
 		}
-        int[] ind = (this.indexes.ToArray());
-
         this.msh = new Mesh();
         msh.vertices = vertices3D;
-        msh.triangles = ind;
+        msh.triangles = this.indexes.ToArray();
 
         msh.RecalculateNormals();
         msh.RecalculateBounds();
@@ -399,7 +394,6 @@ public class Shape : MonoBehaviour
             attached.Add(false);
         }
 
-        int counter = 0;
         for (int i = 0; i < vertices2D.Count; i++) {
             // Only vertices that sit exactly on the contour get the corner push, and that push is
             // added on top of the edge-based push below.
@@ -433,7 +427,7 @@ public class Shape : MonoBehaviour
 
                     Vector2 dirCenter = point;
                     dirCenter.Normalize();
-                    inflatedVertices[i] = inflatedVertices[i] + (dirCenter * power * 1f + point * power / 2.5f);
+                    inflatedVertices[i] = inflatedVertices[i] + (dirCenter * power + point * power / 2.5f);
                 }
                 // In centre mode the edge-weighted calculation below is skipped for every vertex.
                 continue;
@@ -492,10 +486,7 @@ public class Shape : MonoBehaviour
 
             if (dist > 0) {
                 maxDist = xHighest - xCenter > yHighest - yCenter ? xHighest - xCenter : yHighest - yCenter;
-                // power is computed but the displacement below uses only the direction, capped at
-                // a length of 2.5.
-                float power = 0.1f + dist / (maxDist * 1.2f);
-                power *= 9;
+                // The displacement uses only the direction, capped at a length of 2.5.
                 Vector2 dirFinal = direction;
                 if (dirFinal.magnitude > 2.5f) {
                     dirFinal.Normalize();
@@ -640,14 +631,12 @@ public class Shape : MonoBehaviour
                     }
                 }
 
-                Vector2 tempPoint = vertices2D[i];
                 // Held: each vertex moves toward its target by a fraction per step, a third
                 // normally and the whole gap for a vertex driven by the push collider. This is a
                 // plain blend with no carried velocity.
                 globalSpeed = (point - vertices2D[i]) / blendSpeed;
                 speeds[i] = globalSpeed;
-                tempPoint = tempPoint + globalSpeed;
-                vertices2D[i] = tempPoint;
+                vertices2D[i] += globalSpeed;
             }
             inflateTimer++;
             deflateTimer = 0;
@@ -1058,7 +1047,6 @@ public class Shape : MonoBehaviour
 				Vector2 dif = new Vector2(contours[(i + 1) % contours.Count].x - contours[i].x, contours[(i + 1) % contours.Count].y - contours[i].y);
 				dif.Normalize();
 				float angle_edges = Mathf.Atan2(dif.y, dif.x);
-				float angle = angle_edges * 180 / Mathf.PI;
 
                 // The border type is chosen once, from the rest-outline edge direction. A leftward
                 // edge takes pool 3, a near-horizontal rightward edge takes 0, a moderate slope
@@ -1132,7 +1120,7 @@ public class Shape : MonoBehaviour
                 height = borderData[index_border].height;
                 textureBottomY = borderData[index_border].textureBottomY;
 
-				UnityEngine.Mesh mesh = borders[i].GetComponentInChildren<MeshFilter>().mesh;
+				Mesh mesh = borders[i].GetComponentInChildren<MeshFilter>().mesh;
 				Vector2[] uvs = mesh.uv;
 				float x = 0;
 				if (snapHalfWidth) {
