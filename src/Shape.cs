@@ -834,7 +834,7 @@ public class Shape : MonoBehaviour
     /// </summary>
     private void addGridPoints(float xLow, float xHigh, float yLow, float yHigh) {
 		float size = ((xHigh - xLow) + (yHigh - yLow)) / 2;
-		float r = 3.6f * (size / 20f);
+		float r = GRID_SIZE * (size / 20f);
 		if (r < 3.5f) {
 			r = 3.5f;
 		}
