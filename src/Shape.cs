@@ -10,7 +10,7 @@ using Random = UnityEngine.Random;
 public class Shape : MonoBehaviour
 {
 
-    #region BF
+    #region Structs
     public struct EDGE
     {
         public float dist;
@@ -125,11 +125,11 @@ public class Shape : MonoBehaviour
                 foreach (Vector2 pt in chunk.tiles[j].points) {
                     // Both points are brought into world space: the tile point is offset by the
                     // tile transform, and the vertex by the shape centre plus the chunk position.
-                    Vector2 ptab = (new Vector2(tilePos.x, tilePos.y) + pt) - (new Vector2(xCenter + this.chunk.transform.position.x, yCenter + this.chunk.transform.position.y) + deflatedVertices[i]);
+                    Vector2 vertexToTilePoint = (new Vector2(tilePos.x, tilePos.y) + pt) - (new Vector2(xCenter + this.chunk.transform.position.x, yCenter + this.chunk.transform.position.y) + deflatedVertices[i]);
                     // Any tile point closer than 1 unit pins the vertex. The break only leaves the
                     // inner point loop, so the remaining tiles are still checked, though pinning
                     // again has no further effect.
-                    if (ptab.magnitude < 1.0f) {
+                    if (vertexToTilePoint.magnitude < 1.0f) {
                         inflatedVertices[i] = deflatedVertices[i];
                         break;
                     }
@@ -157,14 +157,14 @@ public class Shape : MonoBehaviour
     /// sine the length is (10+8)/6 = 3.
     /// </summary>
     Vector2 contourInflate(Vector2 p, Vector2 prev, Vector2 next) {
-        Vector2 abn = (next - p);
-        Vector2 abp = p - prev;
-        abn.Normalize();
-        abp.Normalize();
+        Vector2 toNext = (next - p);
+        Vector2 fromPrev = p - prev;
+        toNext.Normalize();
+        fromPrev.Normalize();
         float max = 10;
         // sign with the origin as one argument gives the cross product of the two unit directions,
         // which is the sine of the turn at p. Its sign depends on the contour's winding.
-        float sinAngle = sign(-abp, Vector2.zero, abn);
+        float sinAngle = sign(-fromPrev, Vector2.zero, toNext);
         if (sinAngle > 0) {
             max += sinAngle * 8f;
         }
@@ -175,12 +175,12 @@ public class Shape : MonoBehaviour
         if (max > 20) {
             max = 20;
         }
-        Vector2 ab1n = new Vector2(-abn.y, abn.x);
-        ab1n.Normalize();
-        Vector2 ab1p = new Vector2(-abp.y, abp.x);
-        ab1p.Normalize();
+        Vector2 normalNext = new Vector2(-toNext.y, toNext.x);
+        normalNext.Normalize();
+        Vector2 normalPrev = new Vector2(-fromPrev.y, fromPrev.x);
+        normalPrev.Normalize();
         // If the two edges are exactly opposed, the normals cancel and the push becomes zero.
-        Vector2 average = (ab1n + ab1p) / 2f;
+        Vector2 average = (normalNext + normalPrev) / 2f;
         average.Normalize();
         return average / 6f * max;
     }
@@ -244,12 +244,12 @@ public class Shape : MonoBehaviour
                 // A Delaunay triangle is kept only if its centroid lies inside some ear-clipped
                 // (clockwise) triangle or on its edge, since a centroid on an edge that two ears
                 // share is inside neither. This drops the triangles that lie outside the outline.
-                Vector2 gravityCenter = dtri[i].p1 + dtri[i].p2 + dtri[i].p3;
-                gravityCenter /= 3;
+                Vector2 centroid = dtri[i].p1 + dtri[i].p2 + dtri[i].p3;
+                centroid /= 3;
                 bool inTri = false;
                 for (int j = 0; j < triangles_copy.Count; j++) {
                     TRIANGLE ear = triangles_copy[j];
-                    if (sign(ear.p1, ear.p2, ear.p3) < 0 && sign(gravityCenter, ear.p1, ear.p2) <= 0 && sign(gravityCenter, ear.p2, ear.p3) <= 0 && sign(gravityCenter, ear.p3, ear.p1) <= 0) {
+                    if (sign(ear.p1, ear.p2, ear.p3) < 0 && sign(centroid, ear.p1, ear.p2) <= 0 && sign(centroid, ear.p2, ear.p3) <= 0 && sign(centroid, ear.p3, ear.p1) <= 0) {
                         inTri = true;
                         break;
                     }
@@ -397,11 +397,11 @@ public class Shape : MonoBehaviour
         for (int i = 0; i < vertices2D.Count; i++) {
             // Only vertices that sit exactly on the contour get the corner push, and that push is
             // added on top of the edge-based push below.
-            int cpt = this.getContourPointFromVertex(vertices2D[i]);
-            if (cpt >= 0) {
-                Vector2 p = contours[cpt];
-                Vector2 next = contours[(cpt + 1) % contours.Count];
-                int indexPrev = cpt - 1;
+            int contourPoint = this.getContourPointFromVertex(vertices2D[i]);
+            if (contourPoint >= 0) {
+                Vector2 p = contours[contourPoint];
+                Vector2 next = contours[(contourPoint + 1) % contours.Count];
+                int indexPrev = contourPoint - 1;
                 if (indexPrev < 0) {
                     indexPrev = contours.Count - 1;
                 }
@@ -750,7 +750,7 @@ public class Shape : MonoBehaviour
             if (sign(contours_copy[prev], contours_copy[current], contours_copy[next]) > 0) {
                 continue;
             }
-            if (triangleInsideContours(contours_copy[prev], contours_copy[current], contours_copy[next], constraints)) {
+            if (triangleCrossesContours(contours_copy[prev], contours_copy[current], contours_copy[next], constraints)) {
                 continue;
             }
             bool ptInTriangle = false;
@@ -784,10 +784,10 @@ public class Shape : MonoBehaviour
     }
 
     /// <summary>
-    /// Despite its name, this returns true when a triangle edge crosses any contour edge. The
-    /// constraint argument is not used.
+    /// Returns true when a triangle edge crosses any contour edge. The constraint argument is not
+    /// used.
     /// </summary>
-    private bool triangleInsideContours(Vector2 p1, Vector2 p2, Vector2 p3, List<Vector2> constraint) {
+    private bool triangleCrossesContours(Vector2 p1, Vector2 p2, Vector2 p3, List<Vector2> constraint) {
         //check for intersection against all contours
         for (int i = 0; i < this.contours.Count; i++) {
             Vector2 ic = this.contours[i];
@@ -1083,13 +1083,13 @@ public class Shape : MonoBehaviour
 			Vector3 position = pos + new Vector3(vertices2D[contourIndexes[i]].x + dif2.x / 2, vertices2D[contourIndexes[i]].y + dif2.y / 2, -2.5f);
 			borders [i].transform.position = position;
 
-			float angle_ = Mathf.Atan2(dif2.y, dif2.x);
-			float angle__ = angle_ * 180 / Mathf.PI;
+			float angle = Mathf.Atan2(dif2.y, dif2.x);
+			float angleDegrees = angle * 180 / Mathf.PI;
 
-			borders[i].transform.localRotation = Quaternion.Euler(new Vector3(0, 0, angle__));
+			borders[i].transform.localRotation = Quaternion.Euler(new Vector3(0, 0, angleDegrees));
 
-			Vector2 normale = dif2;
-			normale.Normalize();
+			Vector2 edgeDirection = dif2;
+			edgeDirection.Normalize();
 
 			float dist = dif2.magnitude;
 
@@ -1152,9 +1152,9 @@ public class Shape : MonoBehaviour
 
 			if (outlines[i] != null) {
 				// The outline sits 0.2 along the edge's left normal and slightly in front.
-				Vector3 outlinePos = new Vector3(-normale.y, normale.x, 0);
+				Vector3 outlinePos = new Vector3(-edgeDirection.y, edgeDirection.x, 0);
 				outlines[i].transform.position = position + outlinePos * 0.2f + new Vector3(0,0,-0.5f);
-				outlines[i].transform.localRotation = Quaternion.Euler(new Vector3(0, 0, angle__));
+				outlines[i].transform.localRotation = Quaternion.Euler(new Vector3(0, 0, angleDegrees));
 				Vector3 outlineScale = outlines[i].transform.localScale;
 				outlineScale.x = dist;
 				outlineScale.y = 0.2f;
